@@ -254,10 +254,12 @@ public class GameState
     {
         Parameters.ApplyModifier(ParaModifiers[index]);
         ModifierLevels[index]++;
+        index = FirstUnconsumedModifierIndex;
         while (index < ModifierLevels.Length && ModifierLevels[index] == ParaModifiers[index].Levels)
         {
             index++;
         }
+        FirstUnconsumedModifierIndex = index;
     }
 
     /// <summary>

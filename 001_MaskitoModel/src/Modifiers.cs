@@ -19,7 +19,7 @@ public class Modifiers
     /// </summary>
     static Modifiers()
     {
-        path = Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) ?? "", "constants\\modifiers.json");
+        path = Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) ?? "", "constants", "modifiers.json");
         ModifiersInOrder = LoadModifiers();
     }
 

@@ -238,8 +238,8 @@ namespace Maskito
                 _spriteBatch.Draw(_bodySilhouetteSprite, AnchorTopLeft(163, 244, 20, 300), Color.White);
                 // Fraction of body blood above the reserve, over the span from reserve to limit,
                 // clamped to 0..1. With reserve 1, limit 5 and 3 in body, the result is 0.5.
-                var bloodRatioInBody = float.Clamp((float)(_gameState.BloodInBody - _gameState.Parameters[MosquitoParameterType.BloodReserve]) /
-                    ((float)_gameState.Parameters[MosquitoParameterType.BloodLimit] - (float)_gameState.Parameters[MosquitoParameterType.BloodReserve]), 0, 1);
+                var bloodRatioInBody = float.Clamp((float)(_gameState.BloodInBody - _gameState.Parameters[MosquitoParameterType.MinBloodInBody]) /
+                    ((float)_gameState.Parameters[MosquitoParameterType.MaxBloodInBody] - (float)_gameState.Parameters[MosquitoParameterType.MinBloodInBody]), 0, 1);
                 if (bloodRatioInBody > 0)
                 {
                     // 815 and 543 are source rectangle sizes in texture pixels. The destination is
@@ -273,7 +273,7 @@ namespace Maskito
                     {
                         DrawRect(AnchorTopLeft(textWidth, textHeight, spacingX, iconSize), CustomColors.MidnightViolet);
                         var eggsRect = AnchorTopLeft(textWidth, textHeight, spacingX, iconSize);
-                        DrawCounterWithGradient(_eggsSprite, eggsRect, _gameState.GetCounter(MosquitoStage.Eggs).ToNiceString(), AnchorTopLeft(0, 0, 30, countersBaseY).Location.ToVector2());
+                        DrawCounterWithGradient(_eggsSprite, eggsRect, _gameState.GetCounter(MosquitoStage.Egg).ToNiceString(), AnchorTopLeft(0, 0, 30, countersBaseY).Location.ToVector2());
 
                         DrawRect(AnchorTopLeft(textWidth, textHeight, xIcon1, iconSize), CustomColors.MidnightViolet);
                         var larvaRect = AnchorTopLeft(textWidth, textHeight, xIcon1, iconSize); 
@@ -310,9 +310,9 @@ namespace Maskito
                     int yIconCount = yIcon + textHeight - textOffset - fontHeight;
                     DrawRect(AnchorTopLeft(textWidth, textHeight, xIconCounter1, yIcon), CustomColors.MidnightViolet);
                     var firstCounter = AnchorTopLeft(textWidth, textHeight, xIconCounter1, yIcon);
-                    double firstCounterVal = _gameState.Parameters[MosquitoParameterType.BloodConsumption];
+                    double firstCounterVal = _gameState.Parameters[MosquitoParameterType.BloodProductionPerDay];
                     DrawCounterWithGradient(_animalsSprite, firstCounter, firstCounterVal.ToNiceString() + "l", AnchorTopLeft(0, 0, 510, yIconCount).Location.ToVector2());
-                    // Required blood per day turns red when it exceeds the BloodConsumption value
+                    // Required blood per day turns red when it exceeds the BloodProductionPerDay value
                     // shown above it.
                     DrawString(_gameState.RequiredBloodPerDay.ToNiceString() ?? "", AnchorTopLeft(0, 0, 510, yIconCount + 25).Location.ToVector2(), _gameState.RequiredBloodPerDay > firstCounterVal ? CustomColors.Red : CustomColors.VanillaCustard);
 
@@ -320,7 +320,7 @@ namespace Maskito
                     int yIconCount2 = yIcon2 + textHeight - textOffset - fontHeight;
                     DrawRect(AnchorTopLeft(textWidth, textHeight, xIconCounter1, yIcon2), CustomColors.MidnightViolet);
                     var secondCounter = AnchorTopLeft(textWidth, textHeight, xIconCounter1, yIcon2);
-                    double secondCounterVal = _gameState.Parameters[MosquitoParameterType.NectarConsumption];
+                    double secondCounterVal = _gameState.Parameters[MosquitoParameterType.NectarProductionPerDay];
                     DrawCounterWithGradient(_flowersSprite, secondCounter, secondCounterVal.ToNiceString() + "l", AnchorTopLeft(0, 0, 510, yIconCount2).Location.ToVector2());
                     DrawString(_gameState.RequiredNectarPerDay.ToNiceString() ?? "", AnchorTopLeft(0, 0, 510, yIconCount2 + 25).Location.ToVector2(), _gameState.RequiredNectarPerDay > secondCounterVal ? CustomColors.Red : CustomColors.VanillaCustard);
 
@@ -367,7 +367,7 @@ namespace Maskito
                 float yStart = 130f;
                 float rowHeight = 34f;
 
-                DrawString($"Eggs:   {_gameState.GetCounter(MosquitoStage.Eggs):0}", new Vector2(x, yStart + 0 * rowHeight), Color.White);
+                DrawString($"Eggs:   {_gameState.GetCounter(MosquitoStage.Egg):0}", new Vector2(x, yStart + 0 * rowHeight), Color.White);
                 DrawString($"Larva:  {_gameState.GetCounter(MosquitoStage.Larva):0}", new Vector2(x, yStart + 1 * rowHeight), Color.White);
                 DrawString($"Pupa:   {_gameState.GetCounter(MosquitoStage.Pupa):0}", new Vector2(x, yStart + 2 * rowHeight), Color.White);
                 DrawString($"Male:   {_gameState.GetCounter(MosquitoStage.Male):0}", new Vector2(x, yStart + 3 * rowHeight), Color.LightSkyBlue);
@@ -534,14 +534,14 @@ namespace Maskito
                 if (_gameState.BloodStorage >= EggBuyPrice)
                 {
                     _gameState.BloodStorage -= EggBuyPrice;
-                    _gameState.Add(MosquitoStage.Eggs, 1);
+                    _gameState.Add(MosquitoStage.Egg, 1);
                 }
             });
             _sellEggBtn = new Button(editedRect, "Autologous blood", () =>
             {
                 // A donation moves 0.1 from body to storage only if the body keeps at least
-                // BloodReserve afterward.
-                if (_gameState.BloodInBody >= _gameState.Parameters[MosquitoParameterType.BloodReserve] + 0.1)
+                // MinBloodInBody afterward.
+                if (_gameState.BloodInBody >= _gameState.Parameters[MosquitoParameterType.MinBloodInBody] + 0.1)
                 {
                     _gameState.BloodStorage += 0.1;
                     _gameState.BloodInBody -= 0.1;
@@ -556,14 +556,14 @@ namespace Maskito
             // Adds six gaps of 20 and five widths of 100, giving x = 620 for the harvest slider.
             int xIconCounter1 = iconSize + textWidth + iconSize + textWidth + iconSize + textWidth + iconSize + textWidth + iconSize + textWidth + iconSize;
             Rectangle harvestRect = AnchorTopLeft(160, 50, xIconCounter1, 100);
-            // The range is 0..1, starting from the current HarvestPercentage. The label shows a
+            // The range is 0..1, starting from the current BloodHarvestingRatio. The label shows a
             // percentage, so 0.25 reads "25%".
-            _harvestSlider = new Slider(harvestRect, 0, 1.0, _gameState.Parameters[MosquitoParameterType.HarvestPercentage], EggBuyPrice, "Harvest", v => (v * 100).ToString("0") + "%");
+            _harvestSlider = new Slider(harvestRect, 0, 1.0, _gameState.Parameters[MosquitoParameterType.BloodHarvestingRatio], EggBuyPrice, "Harvest", v => (v * 100).ToString("0") + "%");
             _harvestSlider.OnValueChanged = v =>
             {
                 // Writes straight into the parameters, so the new rate applies from the next
                 // simulated day.
-                _gameState.Parameters[MosquitoParameterType.HarvestPercentage] = v;
+                _gameState.Parameters[MosquitoParameterType.BloodHarvestingRatio] = v;
             };
         }
 

@@ -1,0 +1,99 @@
+using System.Reflection;
+using Maskito.Model;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Graphics;
+using Microsoft.Xna.Framework.Input;
+using Xunit;
+
+namespace Maskito.Tests;
+
+// Runs the real game window: needs a display (the README runs the tests under xvfb-run).
+public class Game1Tests
+{
+    private static readonly MouseState Released = new();
+    private static readonly MouseState Pressed = new(0, 0, 0, ButtonState.Pressed, ButtonState.Released, ButtonState.Released, ButtonState.Released, ButtonState.Released);
+
+    private static T Field<T>(Game1 game, string name) =>
+        (T)typeof(Game1).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance)!.GetValue(game)!;
+
+    private static Game1 Start()
+    {
+        var game = new Game1();
+        game.RunOneFrame();
+        return game;
+    }
+
+    private static void Press(Button button) => button.Update(button.Bounds.Center, Pressed, Released);
+
+    [Fact]
+    public void StartsLoadingTheFontTexturesAndUpgrades()
+    {
+        using var game = Start();
+        var state = Field<GameState>(game, "_gameState");
+
+        Assert.NotNull(Field<SpriteFont>(game, "_font"));
+        var textures = typeof(Game1).GetFields(BindingFlags.NonPublic | BindingFlags.Instance)
+            .Where(f => f.FieldType == typeof(Texture2D) && f.Name != "_pixel")
+            .Select(f => f.GetValue(game));
+        Assert.Equal(10, textures.Count(t => t != null));
+        Assert.NotEmpty(state.ParaModifiers);
+
+        // A fed colony shows every counter, down to "μ" amounts, and the upgrade offers.
+        state.Parameters[MosquitoParameterType.BloodProductionPerDay] = 1;
+        state.Parameters[MosquitoParameterType.NectarProductionPerDay] = 1;
+        state.Add(MosquitoStage.Female, 1);
+        state.StepADay();
+        game.RunOneFrame();
+        game.RunOneFrame();
+        Assert.Equal(state.AvailableModifiers.Count, Field<System.Collections.IList>(game, "_modifierButtons").Count);
+    }
+
+    [Fact]
+    public void DonatingMovesBloodFromTheBodyUntilTheReserve()
+    {
+        using var game = Start();
+        var state = Field<GameState>(game, "_gameState");
+        var donate = Field<Button>(game, "_sellEggBtn");
+
+        Press(donate);
+        Assert.Equal(0.1, state.BloodStorage, 9);
+        Assert.Equal(4.9, state.BloodInBody, 9);
+
+        for (int i = 0; i < 30; i++) Press(donate);
+        Assert.Equal(2, state.BloodStorage, 9);
+        Assert.Equal(3, state.BloodInBody, 9);
+    }
+
+    [Fact]
+    public void BuyingAnEggCostsBloodFromStorage()
+    {
+        using var game = Start();
+        var state = Field<GameState>(game, "_gameState");
+        var buyEgg = Field<Button>(game, "_buyEggBtn");
+
+        Press(buyEgg);
+        Assert.Equal(0, state.GetCounter(MosquitoStage.Egg));
+
+        state.BloodStorage = 0.015;
+        Press(buyEgg);
+        Press(buyEgg);
+        Assert.Equal(1, state.GetCounter(MosquitoStage.Egg));
+        Assert.Equal(0.005, state.BloodStorage, 9);
+    }
+
+    [Fact]
+    public void HarvestSliderClampsSnapsAndSetsTheRatio()
+    {
+        using var game = Start();
+        var state = Field<GameState>(game, "_gameState");
+        object slider = Field<object>(game, "_harvestSlider");
+        void SetValue(double v) => slider.GetType().GetMethod("SetValue")!.Invoke(slider, [v, true]);
+
+        SetValue(1.7);
+        Assert.Equal(1, state.Parameters[MosquitoParameterType.BloodHarvestingRatio]);
+        SetValue(0.234);
+        Assert.Equal(0.23, state.Parameters[MosquitoParameterType.BloodHarvestingRatio], 9);
+        SetValue(-1);
+        Assert.Equal(0, state.Parameters[MosquitoParameterType.BloodHarvestingRatio]);
+    }
+}
