@@ -25,6 +25,8 @@ public class Game1Tests
 
     private static void Press(Button button) => button.Update(button.Bounds.Center, Pressed, Released);
 
+    private static void Slide(object slider, double value) => slider.GetType().GetMethod("SetValue")!.Invoke(slider, [value, true]);
+
     [Fact]
     public void StartsLoadingTheFontTexturesAndUpgrades()
     {
@@ -87,13 +89,39 @@ public class Game1Tests
         using var game = Start();
         var state = Field<GameState>(game, "_gameState");
         object slider = Field<object>(game, "_harvestSlider");
-        void SetValue(double v) => slider.GetType().GetMethod("SetValue")!.Invoke(slider, [v, true]);
 
-        SetValue(1.7);
+        Slide(slider, 1.7);
         Assert.Equal(1, state.Parameters[MosquitoParameterType.BloodHarvestingRatio]);
-        SetValue(0.234);
+        Slide(slider, 0.234);
         Assert.Equal(0.23, state.Parameters[MosquitoParameterType.BloodHarvestingRatio], 9);
-        SetValue(-1);
+        Slide(slider, -1);
         Assert.Equal(0, state.Parameters[MosquitoParameterType.BloodHarvestingRatio]);
+    }
+
+    [Fact]
+    public void PauseStopsTheDaysAndTheSpeedSliderShortensThem()
+    {
+        using var game = Start();
+        var state = Field<GameState>(game, "_gameState");
+        var instance = BindingFlags.NonPublic | BindingFlags.Instance;
+        long DaysAfter(double milliseconds)
+        {
+            long day = state.DayCounter;
+            typeof(Game1).GetMethod("Update", instance)!.Invoke(game, [new GameTime(TimeSpan.Zero, TimeSpan.FromMilliseconds(milliseconds))]);
+            return state.DayCounter - day;
+        }
+
+        Assert.Equal(1, DaysAfter(1000));
+        Press(Field<Button>(game, "_pauseBtn"));
+        Assert.Equal(0, DaysAfter(5000));
+        typeof(Game1).GetMethod("BuildButtons", instance)!.Invoke(game, null);
+        var pause = Field<Button>(game, "_pauseBtn");
+        Assert.Equal("Resume", pause.Text);
+
+        Press(pause);
+        Assert.Equal("Pause", pause.Text);
+        Assert.Equal(0, DaysAfter(100));
+        Slide(Field<object>(game, "_timeSlider"), 10);
+        Assert.Equal(1, DaysAfter(100));
     }
 }

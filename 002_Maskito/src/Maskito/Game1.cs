@@ -36,7 +36,7 @@ namespace Maskito
         // Game state
         private readonly GameState _gameState = new GameState();
         private double _accumulatedTime = 0;
-        private readonly double _stepInterval = 1000.0; // ms
+        private double _stepInterval = 1000.0; // ms
         private bool _paused = false;
 
         const double EggBuyPrice = 0.01;
@@ -103,15 +103,16 @@ namespace Maskito
             _pixel = new Texture2D(GraphicsDevice, 1, 1);
             _pixel.SetData(new[] { Color.White });
 
+            BuildSliders();
             RecalculateViewportAndScale();
             BuildButtons();
-            BuildSliders();
         }
 
         protected override void Update(GameTime gameTime)
         {
             var keyboard = Keyboard.GetState();
             if (keyboard.IsKeyDown(Keys.Escape)) Exit();
+            if (keyboard.IsKeyDown(Keys.Space) && _prevKeyboard.IsKeyUp(Keys.Space)) TogglePause();
 
             // If running, increase accumulated time
             if (!_paused) _accumulatedTime += gameTime.ElapsedGameTime.TotalMilliseconds;
@@ -343,6 +344,7 @@ namespace Maskito
                 if (_gameState.HadBloodProduction && _gameState.HadBloodProduction)
                     _buyEggBtn?.Draw(_spriteBatch, _font, _pixel, CustomColors.Celadon, new Color(114, 213, 143), mousePos);
                 _sellEggBtn?.Draw(_spriteBatch, _font, _pixel, CustomColors.BurntTangerine, new Color(150, 70, 70), mousePos);
+                _pauseBtn?.Draw(_spriteBatch, _font, _pixel, new Color(52, 52, 83), new Color(68, 68, 110), mousePos);
 
                 _timeSlider?.Draw(_spriteBatch, _font, _pixel, mousePos);
 
@@ -547,6 +549,15 @@ namespace Maskito
                     _gameState.BloodInBody -= 0.1;
                 }
             });
+            _pauseBtn = new Button(secondRect, PauseButtonText, TogglePause);
+        }
+
+        private string PauseButtonText => _paused ? "Resume" : "Pause";
+
+        private void TogglePause()
+        {
+            _paused = !_paused;
+            _pauseBtn.Text = PauseButtonText;
         }
 
         private void BuildSliders()
@@ -564,6 +575,13 @@ namespace Maskito
                 // Writes straight into the parameters, so the new rate applies from the next
                 // simulated day.
                 _gameState.Parameters[MosquitoParameterType.BloodHarvestingRatio] = v;
+            };
+
+            // Days per second; RecalculateViewportAndScale places it at the bottom centre.
+            _timeSlider = new Slider(Rectangle.Empty, 1, 10, 1, 1, "Speed", v => $"{v:0}x");
+            _timeSlider.OnValueChanged = v =>
+            {
+                _stepInterval = 1000.0 / v;
             };
         }
 
