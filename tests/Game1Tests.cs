@@ -55,7 +55,7 @@ public class Game1Tests
     {
         using var game = Start();
         var state = Field<GameState>(game, "_gameState");
-        var donate = Field<Button>(game, "_sellEggBtn");
+        var donate = Field<Button>(game, "_donateBloodBtn");
 
         Press(donate);
         Assert.Equal(0.1, state.BloodStorage, 9);

@@ -56,7 +56,7 @@ public class GameState
         StageCounterKey key = new()
         {
             Stage = stage,
-            TileToLive = Parameters.GetActiveTimeToLive(stage),
+            TimeToLive = Parameters.GetActiveTimeToLive(stage),
         };
 
         CounterByTimeToLive.AddOrUpdate(key,
@@ -118,14 +118,14 @@ public class GameState
                     var femaleNectarConsumptionPerDay = Parameters[MosquitoParameterType.FemaleNectarConsumptionPerDay];
 
                     var bloodStorageRatio = Parameters[MosquitoParameterType.BloodHarvestingRatio];
-                    var femalBloodPerDay = Parameters[MosquitoParameterType.FemaleBloodConsumptionPerDay];
+                    var femaleBloodPerDay = Parameters[MosquitoParameterType.FemaleBloodConsumptionPerDay];
 
-                    double femaleBloodConsumption = femalBloodPerDay * value.Counter;
+                    double femaleBloodConsumption = femaleBloodPerDay * value.Counter;
                     if (femaleBloodConsumption > blood)
                     {
                         // Females without blood fall back to nectar; those the nectar also cannot
                         // feed are dropped.
-                        var femalesWhoCouldFeedOnBlood = RandomRound(blood / femalBloodPerDay);
+                        var femalesWhoCouldFeedOnBlood = RandomRound(blood / femaleBloodPerDay);
                         var femalesFeedingOnNectar = value.Counter - femalesWhoCouldFeedOnBlood;
                         var femaleNectarConsumption = femaleNectarConsumptionPerDay * femalesFeedingOnNectar;
                         if (femaleNectarConsumption > nectar)
@@ -148,7 +148,7 @@ public class GameState
                     {
                         double bloodHarvested = blood * bloodStorageRatio;
                         // Harvested blood removes the females it would have fed.
-                        value.Counter -= Math.Floor(bloodHarvested / femalBloodPerDay);
+                        value.Counter -= Math.Floor(bloodHarvested / femaleBloodPerDay);
                         BloodStorage += bloodHarvested;
                         // The unharvested blood becomes eggs; with defaults 0.000002 blood makes
                         // 0.000002 × 0.8 / 0.00000001 = 160 eggs.
@@ -165,12 +165,12 @@ public class GameState
                 }
             }
 
-            if (key.TileToLive > 1)
+            if (key.TimeToLive > 1)
             {
                 StageCounterKey nKey = new()
                 {
                     Stage = key.Stage,
-                    TileToLive = key.TileToLive - 1
+                    TimeToLive = key.TimeToLive - 1
                 };
                 // Merges into any cohort already at that age, for example one whose lifetime was
                 // shortened by an upgrade.

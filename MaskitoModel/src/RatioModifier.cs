@@ -15,7 +15,7 @@ public class RatioModifier
     /// The required keyword makes deserialization fail when a JSON entry lacks Description.
     /// </summary>
     public required string Description { get; set; }
-    [Obsolete("Use Name property instead")]
+    [Obsolete("Use DisplayName property instead")]
     public string? Name { get; set; }
     /// <summary>
     /// Number of times this modifier can be bought; defaults to one.

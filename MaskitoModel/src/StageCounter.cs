@@ -23,5 +23,5 @@ public class StageCounter
 public struct StageCounterKey
 {
     public MosquitoStage Stage { get; set; }
-    public int TileToLive { get; set; }
+    public int TimeToLive { get; set; }
 }

@@ -43,7 +43,7 @@ namespace Maskito
 
         // UI Elements
         private Button _buyEggBtn;
-        private Button _sellEggBtn;
+        private Button _donateBloodBtn;
         private Button _pauseBtn;
         private Slider _timeSlider;
         private Slider _harvestSlider;
@@ -184,7 +184,7 @@ namespace Maskito
             if (_gameState.HadBloodProduction && _gameState.HadBloodProduction)
                 _buyEggBtn?.Update(mousePos, mouse, _prevMouse);
 
-            _sellEggBtn?.Update(mousePos, mouse, _prevMouse);
+            _donateBloodBtn?.Update(mousePos, mouse, _prevMouse);
 
             // Right-side controls
             _pauseBtn?.Update(mousePos, mouse, _prevMouse);
@@ -310,26 +310,26 @@ namespace Maskito
                     int yIcon = iconSize - spacingX - textHeight / 2;
                     int yIconCount = yIcon + textHeight - textOffset - fontHeight;
                     DrawRect(AnchorTopLeft(textWidth, textHeight, xIconCounter1, yIcon), CustomColors.MidnightViolet);
-                    var firstCounter = AnchorTopLeft(textWidth, textHeight, xIconCounter1, yIcon);
-                    double firstCounterVal = _gameState.Parameters[MosquitoParameterType.BloodProductionPerDay];
-                    DrawCounterWithGradient(_animalsSprite, firstCounter, firstCounterVal.ToNiceString() + "l", AnchorTopLeft(0, 0, 510, yIconCount).Location.ToVector2());
+                    var bloodProductionRect = AnchorTopLeft(textWidth, textHeight, xIconCounter1, yIcon);
+                    double bloodProduction = _gameState.Parameters[MosquitoParameterType.BloodProductionPerDay];
+                    DrawCounterWithGradient(_animalsSprite, bloodProductionRect, bloodProduction.ToNiceString() + "l", AnchorTopLeft(0, 0, 510, yIconCount).Location.ToVector2());
                     // Required blood per day turns red when it exceeds the BloodProductionPerDay value
                     // shown above it.
-                    DrawString(_gameState.RequiredBloodPerDay.ToNiceString() ?? "", AnchorTopLeft(0, 0, 510, yIconCount + 25).Location.ToVector2(), _gameState.RequiredBloodPerDay > firstCounterVal ? CustomColors.Red : CustomColors.VanillaCustard);
+                    DrawString(_gameState.RequiredBloodPerDay.ToNiceString() ?? "", AnchorTopLeft(0, 0, 510, yIconCount + 25).Location.ToVector2(), _gameState.RequiredBloodPerDay > bloodProduction ? CustomColors.Red : CustomColors.VanillaCustard);
 
                     int yIcon2 = iconSize + spacingX + textHeight / 2;
                     int yIconCount2 = yIcon2 + textHeight - textOffset - fontHeight;
                     DrawRect(AnchorTopLeft(textWidth, textHeight, xIconCounter1, yIcon2), CustomColors.MidnightViolet);
-                    var secondCounter = AnchorTopLeft(textWidth, textHeight, xIconCounter1, yIcon2);
-                    double secondCounterVal = _gameState.Parameters[MosquitoParameterType.NectarProductionPerDay];
-                    DrawCounterWithGradient(_flowersSprite, secondCounter, secondCounterVal.ToNiceString() + "l", AnchorTopLeft(0, 0, 510, yIconCount2).Location.ToVector2());
-                    DrawString(_gameState.RequiredNectarPerDay.ToNiceString() ?? "", AnchorTopLeft(0, 0, 510, yIconCount2 + 25).Location.ToVector2(), _gameState.RequiredNectarPerDay > secondCounterVal ? CustomColors.Red : CustomColors.VanillaCustard);
+                    var nectarProductionRect = AnchorTopLeft(textWidth, textHeight, xIconCounter1, yIcon2);
+                    double nectarProduction = _gameState.Parameters[MosquitoParameterType.NectarProductionPerDay];
+                    DrawCounterWithGradient(_flowersSprite, nectarProductionRect, nectarProduction.ToNiceString() + "l", AnchorTopLeft(0, 0, 510, yIconCount2).Location.ToVector2());
+                    DrawString(_gameState.RequiredNectarPerDay.ToNiceString() ?? "", AnchorTopLeft(0, 0, 510, yIconCount2 + 25).Location.ToVector2(), _gameState.RequiredNectarPerDay > nectarProduction ? CustomColors.Red : CustomColors.VanillaCustard);
 
-                    int xBlood = 190;
-                    // Despite the name, this is an x position: 600+100+20+190 = 910.
-                    int yBlood = xIconCounter1 + textWidth + spacingX + xBlood;
-                    DrawRect(AnchorTopLeft(textWidth, textHeight, yBlood, iconSize), CustomColors.MidnightViolet);
-                    var bloodCounter = AnchorTopLeft(textWidth, textHeight, yBlood, iconSize);
+                    int bloodCounterGap = 190;
+                    // The blood counter sits apart from the supplies: 600+100+20+190 = 910.
+                    int xBloodCounter = xIconCounter1 + textWidth + spacingX + bloodCounterGap;
+                    DrawRect(AnchorTopLeft(textWidth, textHeight, xBloodCounter, iconSize), CustomColors.MidnightViolet);
+                    var bloodCounter = AnchorTopLeft(textWidth, textHeight, xBloodCounter, iconSize);
                     DrawCounterWithGradient(_bloodBagSprite, bloodCounter, _gameState.BloodStorage.ToNiceString() + "L", AnchorTopLeft(0, 0, 820, countersBaseY).Location.ToVector2());
 
                     // The harvest slider is drawn only once blood has been had, but Update handles
@@ -343,7 +343,7 @@ namespace Maskito
                 // Buttons
                 if (_gameState.HadBloodProduction && _gameState.HadBloodProduction)
                     _buyEggBtn?.Draw(_spriteBatch, _font, _pixel, CustomColors.Celadon, new Color(114, 213, 143), mousePos);
-                _sellEggBtn?.Draw(_spriteBatch, _font, _pixel, CustomColors.BurntTangerine, new Color(150, 70, 70), mousePos);
+                _donateBloodBtn?.Draw(_spriteBatch, _font, _pixel, CustomColors.BurntTangerine, new Color(150, 70, 70), mousePos);
                 _pauseBtn?.Draw(_spriteBatch, _font, _pixel, new Color(52, 52, 83), new Color(68, 68, 110), mousePos);
 
                 _timeSlider?.Draw(_spriteBatch, _font, _pixel, mousePos);
@@ -385,7 +385,7 @@ namespace Maskito
 
                 // Draw UI elements (left-side and right-side)
                 _buyEggBtn?.Draw(_spriteBatch, _font, _pixel, new Color(36, 85, 36), new Color(46, 110, 46), mousePos); // "BUY"
-                _sellEggBtn?.Draw(_spriteBatch, _font, _pixel, new Color(120, 50, 50), new Color(150, 70, 70), mousePos); // "SELL"
+                _donateBloodBtn?.Draw(_spriteBatch, _font, _pixel, new Color(120, 50, 50), new Color(150, 70, 70), mousePos); // "DONATE"
 
                 _pauseBtn?.Draw(_spriteBatch, _font, _pixel, new Color(52, 52, 83), new Color(68, 68, 110), mousePos);
                 _timeSlider?.Draw(_spriteBatch, _font, _pixel, mousePos);
@@ -527,8 +527,8 @@ namespace Maskito
         {
             // ---------- LEFT SIDE ----------
             var leftAnchor = AnchorBottomLeft(320, 54, 24, 24);
-            var editedRect = new Rectangle(leftAnchor.Right + 20, leftAnchor.Y, 320, 54);
-            var secondRect = new Rectangle(editedRect.Right + 20, leftAnchor.Y, 320, 54);
+            var donateRect = new Rectangle(leftAnchor.Right + 20, leftAnchor.Y, 320, 54);
+            var pauseRect = new Rectangle(donateRect.Right + 20, leftAnchor.Y, 320, 54);
 
             // The buy requires the full price in storage. Nothing is bought or charged otherwise.
             _buyEggBtn = new Button(leftAnchor, "Buy Egg (0.01L of Blood)", () =>
@@ -539,7 +539,7 @@ namespace Maskito
                     _gameState.Add(MosquitoStage.Egg, 1);
                 }
             });
-            _sellEggBtn = new Button(editedRect, "Autologous blood", () =>
+            _donateBloodBtn = new Button(donateRect, "Autologous blood", () =>
             {
                 // A donation moves 0.1 from body to storage only if the body keeps at least
                 // MinBloodInBody afterward.
@@ -549,7 +549,7 @@ namespace Maskito
                     _gameState.BloodInBody -= 0.1;
                 }
             });
-            _pauseBtn = new Button(secondRect, PauseButtonText, TogglePause);
+            _pauseBtn = new Button(pauseRect, PauseButtonText, TogglePause);
         }
 
         private string PauseButtonText => _paused ? "Resume" : "Pause";
@@ -562,14 +562,14 @@ namespace Maskito
 
         private void BuildSliders()
         {
-            int iconSize = 20;
+            int spacingX = 20;
             int textWidth = 100;
             // Adds six gaps of 20 and five widths of 100, giving x = 620 for the harvest slider.
-            int xIconCounter1 = iconSize + textWidth + iconSize + textWidth + iconSize + textWidth + iconSize + textWidth + iconSize + textWidth + iconSize;
+            int xIconCounter1 = spacingX + textWidth + spacingX + textWidth + spacingX + textWidth + spacingX + textWidth + spacingX + textWidth + spacingX;
             Rectangle harvestRect = AnchorTopLeft(160, 50, xIconCounter1, 100);
             // The range is 0..1, starting from the current BloodHarvestingRatio. The label shows a
             // percentage, so 0.25 reads "25%".
-            _harvestSlider = new Slider(harvestRect, 0, 1.0, _gameState.Parameters[MosquitoParameterType.BloodHarvestingRatio], EggBuyPrice, "Harvest", v => (v * 100).ToString("0") + "%");
+            _harvestSlider = new Slider(harvestRect, 0, 1.0, _gameState.Parameters[MosquitoParameterType.BloodHarvestingRatio], 0.01, "Harvest", v => (v * 100).ToString("0") + "%");
             _harvestSlider.OnValueChanged = v =>
             {
                 // Writes straight into the parameters, so the new rate applies from the next
