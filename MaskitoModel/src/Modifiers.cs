@@ -11,7 +11,7 @@ public class Modifiers
     /// </summary>
     public static List<RatioModifier> ModifiersInOrder { get; }
 
-    private static readonly string path = "constants\\modifiers.json";
+    private static readonly string path;
 
     /// <summary>
     /// Resolves the file next to the executing assembly so loading does not depend on the working

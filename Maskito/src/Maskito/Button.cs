@@ -39,12 +39,7 @@ namespace Maskito
 
         public void Draw(SpriteBatch sb, SpriteFont font, Texture2D pixel, Color baseColor, Color hoverColor, Point virtualMouse)
         {
-            // This raw mouse state is not used; hover is tested against the virtual-space point
-            // passed in.
-            MouseState ms = Mouse.GetState();
-
-            Color color = baseColor;
-            sb.Draw(pixel, Bounds, color);
+            sb.Draw(pixel, Bounds, baseColor);
 
             // Selectable button frame
             int t = 2;

@@ -181,7 +181,7 @@ namespace Maskito
             }
 
             // Left-side controls
-            if (_gameState.HadBloodProduction && _gameState.HadBloodProduction)
+            if (_gameState.HadBloodProduction)
                 _buyEggBtn?.Update(mousePos, mouse, _prevMouse);
 
             _donateBloodBtn?.Update(mousePos, mouse, _prevMouse);
@@ -315,7 +315,7 @@ namespace Maskito
                     DrawCounterWithGradient(_animalsSprite, bloodProductionRect, bloodProduction.ToNiceString() + "l", AnchorTopLeft(0, 0, 510, yIconCount).Location.ToVector2());
                     // Required blood per day turns red when it exceeds the BloodProductionPerDay value
                     // shown above it.
-                    DrawString(_gameState.RequiredBloodPerDay.ToNiceString() ?? "", AnchorTopLeft(0, 0, 510, yIconCount + 25).Location.ToVector2(), _gameState.RequiredBloodPerDay > bloodProduction ? CustomColors.Red : CustomColors.VanillaCustard);
+                    DrawString(_gameState.RequiredBloodPerDay.ToNiceString(), AnchorTopLeft(0, 0, 510, yIconCount + 25).Location.ToVector2(), _gameState.RequiredBloodPerDay > bloodProduction ? CustomColors.Red : CustomColors.VanillaCustard);
 
                     int yIcon2 = iconSize + spacingX + textHeight / 2;
                     int yIconCount2 = yIcon2 + textHeight - textOffset - fontHeight;
@@ -323,7 +323,7 @@ namespace Maskito
                     var nectarProductionRect = AnchorTopLeft(textWidth, textHeight, xIconCounter1, yIcon2);
                     double nectarProduction = _gameState.Parameters[MosquitoParameterType.NectarProductionPerDay];
                     DrawCounterWithGradient(_flowersSprite, nectarProductionRect, nectarProduction.ToNiceString() + "l", AnchorTopLeft(0, 0, 510, yIconCount2).Location.ToVector2());
-                    DrawString(_gameState.RequiredNectarPerDay.ToNiceString() ?? "", AnchorTopLeft(0, 0, 510, yIconCount2 + 25).Location.ToVector2(), _gameState.RequiredNectarPerDay > nectarProduction ? CustomColors.Red : CustomColors.VanillaCustard);
+                    DrawString(_gameState.RequiredNectarPerDay.ToNiceString(), AnchorTopLeft(0, 0, 510, yIconCount2 + 25).Location.ToVector2(), _gameState.RequiredNectarPerDay > nectarProduction ? CustomColors.Red : CustomColors.VanillaCustard);
 
                     int bloodCounterGap = 190;
                     // The blood counter sits apart from the supplies: 600+100+20+190 = 910.
@@ -341,7 +341,7 @@ namespace Maskito
                 DrawString($"Day: {_gameState.DayCounter:0}", AnchorTopRight(120, 10, 5, 5).Location.ToVector2(), CustomColors.SunflowerGold);
 
                 // Buttons
-                if (_gameState.HadBloodProduction && _gameState.HadBloodProduction)
+                if (_gameState.HadBloodProduction)
                     _buyEggBtn?.Draw(_spriteBatch, _font, _pixel, CustomColors.Celadon, new Color(114, 213, 143), mousePos);
                 _donateBloodBtn?.Draw(_spriteBatch, _font, _pixel, CustomColors.BurntTangerine, new Color(150, 70, 70), mousePos);
                 _pauseBtn?.Draw(_spriteBatch, _font, _pixel, new Color(52, 52, 83), new Color(68, 68, 110), mousePos);
@@ -486,7 +486,7 @@ namespace Maskito
             var topRect = new Rectangle(iconRect.X, iconRect.Y, iconRect.Width, iconRect.Height - fadeHeight);
 
             // Top part: drawn without fading
-            var topSourceRect = new Rectangle(0, 0, sprite.Width, (int)((float)(iconRect.Height - fadeHeight) / (float)iconRect.Height * sprite.Height));
+            var topSourceRect = new Rectangle(0, 0, sprite.Width, (int)((float)(iconRect.Height - fadeHeight) / iconRect.Height * sprite.Height));
             if (topRect.Height > 0)
             {
                 _spriteBatch.Draw(sprite, topRect, topSourceRect, Color.White);
@@ -605,8 +605,6 @@ namespace Maskito
             public Button Button { get; set; }
             public RatioModifier Modifier { get; set; }      // reference to the modifier
             public double Cost { get; set; }           // cost value
-
-            public ModifierButton() { }
         }
     }
 

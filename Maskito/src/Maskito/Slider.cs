@@ -150,9 +150,9 @@ namespace Maskito
             {
                 // The key state is polled each frame, not edge-detected, so holding an arrow
                 // repeats the nudge every Update; with Step 0 each nudge is 1% of the range.
-                if (Microsoft.Xna.Framework.Input.Keyboard.GetState().IsKeyDown(Microsoft.Xna.Framework.Input.Keys.Left))
+                if (Keyboard.GetState().IsKeyDown(Keys.Left))
                     SetValue(Value - (Step > 0 ? Step : (Max - Min) * 0.01f));
-                if (Microsoft.Xna.Framework.Input.Keyboard.GetState().IsKeyDown(Microsoft.Xna.Framework.Input.Keys.Right))
+                if (Keyboard.GetState().IsKeyDown(Keys.Right))
                     SetValue(Value + (Step > 0 ? Step : (Max - Min) * 0.01f));
             }
 
