@@ -19,6 +19,8 @@ public class ControlTests
         button.Update(new Point(50, 30), pressed, pressed);
         button.Update(new Point(200, 30), pressed, released);
         button.Update(new Point(-1, -1), pressed, released);
+        button.Enabled = false;
+        button.Update(new Point(50, 30), pressed, released);
 
         Assert.Equal(1, clicks);
     }

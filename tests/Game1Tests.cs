@@ -96,6 +96,10 @@ public class Game1Tests
         Assert.Equal(0.23, state.Parameters[MosquitoParameterType.BloodHarvestingRatio], 9);
         Slide(slider, -1);
         Assert.Equal(0, state.Parameters[MosquitoParameterType.BloodHarvestingRatio]);
+        // 1 / 0.35 is 2.86 steps: the top still snaps to 1, not to a third step at 1.05.
+        slider.GetType().GetMethod("SetStep")!.Invoke(slider, [0.35]);
+        Slide(slider, 1);
+        Assert.Equal(1, state.Parameters[MosquitoParameterType.BloodHarvestingRatio]);
     }
 
     [Fact]

@@ -27,6 +27,15 @@ public class GameStateTests
         Assert.Equal(0, state.GetCounter(MosquitoStage.Pupa));
         Assert.Equal(50, state.GetCounter(MosquitoStage.Male));
         Assert.Equal(50, state.GetCounter(MosquitoStage.Female));
+
+        // Eggs laid a day apart stay a day apart: no cohort merges into one that has not aged yet.
+        var daily = new GameState();
+        for (int day = 0; day < 16; day++)
+        {
+            daily.Add(MosquitoStage.Egg, 1);
+            daily.StepADay();
+            Assert.All(daily.CounterByTimeToLive.Values, cohort => Assert.Equal(1, cohort.Counter));
+        }
     }
 
     [Fact]

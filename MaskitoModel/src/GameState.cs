@@ -83,16 +83,14 @@ public class GameState
         double nectar = Parameters[MosquitoParameterType.NectarProductionPerDay];
         double blood = Parameters[MosquitoParameterType.BloodProductionPerDay];
 
-        // Iterates a snapshot because entries are removed and re-added under decremented keys
-        // during the loop.
-        CounterByTimeToLive.ToList().ForEach((kv) =>
+        // Iterates a snapshot of the cohorts, taken out all at once, so a cohort re-added one day
+        // older or a newborn never merges into a cohort that has not aged yet today.
+        var cohorts = CounterByTimeToLive.ToList();
+        CounterByTimeToLive.Clear();
+        cohorts.ForEach((kv) =>
         {
             var key = kv.Key;
             var value = kv.Value;
-
-            // Each cohort is taken out and re-added one day older below, or moved on to the next
-            // stage.
-            CounterByTimeToLive.TryRemove(key, out _);
 
             switch (key.Stage)
             {

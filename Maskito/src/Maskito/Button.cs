@@ -28,8 +28,8 @@ namespace Maskito
         public void Update(Point virtualMouse, MouseState current, MouseState previous)
         {            
             // Fires only on the frame the left button goes from released to pressed, so holding it
-            // triggers one click; Enabled is not checked here, so a disabled button still clicks.
-            if ((virtualMouse.X >= 0 && Bounds.Contains(virtualMouse))
+            // triggers one click; a disabled button does not click.
+            if (Enabled && (virtualMouse.X >= 0 && Bounds.Contains(virtualMouse))
                 && current.LeftButton == ButtonState.Pressed
                 && previous.LeftButton == ButtonState.Released)
             {

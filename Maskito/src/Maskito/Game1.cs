@@ -181,7 +181,7 @@ namespace Maskito
             }
 
             // Left-side controls
-            if (_gameState.HadBloodProduction)
+            if (_gameState.HadBloodProduction && _gameState.HadNectarProduction)
                 _buyEggBtn?.Update(mousePos, mouse, _prevMouse);
 
             _donateBloodBtn?.Update(mousePos, mouse, _prevMouse);
@@ -191,11 +191,15 @@ namespace Maskito
 
             _timeSlider?.Update(mousePos, mouse, _prevMouse);
 
-            _harvestSlider?.Update(mousePos, mouse, _prevMouse);
-
-            foreach (ModifierButton modifierButton in _modifierButtons)
+            // The harvest slider and the upgrades are shown only once blood has been had.
+            if (_gameState.HadBlood)
             {
-                modifierButton.Button.Update(mousePos, mouse, _prevMouse);
+                _harvestSlider?.Update(mousePos, mouse, _prevMouse);
+
+                foreach (ModifierButton modifierButton in _modifierButtons)
+                {
+                    modifierButton.Button.Update(mousePos, mouse, _prevMouse);
+                }
             }
 
             _prevKeyboard = keyboard;
@@ -332,8 +336,7 @@ namespace Maskito
                     var bloodCounter = AnchorTopLeft(textWidth, textHeight, xBloodCounter, iconSize);
                     DrawCounterWithGradient(_bloodBagSprite, bloodCounter, _gameState.BloodStorage.ToNiceString() + "L", AnchorTopLeft(0, 0, 820, countersBaseY).Location.ToVector2());
 
-                    // The harvest slider is drawn only once blood has been had, but Update handles
-                    // it regardless.
+                    // The harvest slider is drawn and updated only once blood has been had.
                     _harvestSlider?.Draw(_spriteBatch, _font, _pixel, mousePos);
                 }
 
@@ -341,7 +344,7 @@ namespace Maskito
                 DrawString($"Day: {_gameState.DayCounter:0}", AnchorTopRight(120, 10, 5, 5).Location.ToVector2(), CustomColors.SunflowerGold);
 
                 // Buttons
-                if (_gameState.HadBloodProduction)
+                if (_gameState.HadBloodProduction && _gameState.HadNectarProduction)
                     _buyEggBtn?.Draw(_spriteBatch, _font, _pixel, CustomColors.Celadon, new Color(114, 213, 143), mousePos);
                 _donateBloodBtn?.Draw(_spriteBatch, _font, _pixel, CustomColors.BurntTangerine, new Color(150, 70, 70), mousePos);
                 _pauseBtn?.Draw(_spriteBatch, _font, _pixel, new Color(52, 52, 83), new Color(68, 68, 110), mousePos);

@@ -81,9 +81,10 @@ namespace Maskito
                 double stepsCount = range / Step;
                 // Snapping is measured from Min, not from zero: Min 0.1, Max 1, Step 0.25 gives
                 // 3.6 steps, so 0.62 lands on 0.1 + 2/3.6 * 0.9 = 0.6. Max stays reachable even
-                // when the range is not a whole number of steps.
+                // when the range is not a whole number of steps, and a step past Max is cut back
+                // to Max.
                 double qt = stepsCount <= 1e-6f ? 0 : Math.Round(t * stepsCount) / stepsCount;
-                v = Min + qt * range;
+                v = Math.Min(Min + qt * range, Max);
             }
             // Changes under 1e-6 are dropped, so repeated calls with the same value never raise
             // OnValueChanged and Value keeps its first stored form.
